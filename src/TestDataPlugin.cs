@@ -490,7 +490,7 @@ namespace MelveVo.Plugin.Misc.BrotliCompression
 
             try
             {
-                string serialnumber = await _settingService.GetSettingByKeyAsync<string>(PluginLog.SystemName3, "");
+                string serialnumber = (await _settingService.LoadSettingAsync<BrotliCompressionSettings>()).SerialNumber;
                 _debug.AppendLine($"LicenseRefresh():  Actual sName.Store.Url :{serialnumber} ");
 
                 if (string.IsNullOrWhiteSpace(serialnumber))

@@ -1,4 +1,5 @@
 using Microsoft.AspNetCore.Builder;
+using Microsoft.AspNetCore.ResponseCompression;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
 using Nop.Core.Infrastructure;
@@ -18,6 +19,11 @@ public class NopStartup : INopStartup
         //register custom services
         services.AddScoped<TestDataPlugin>();
         services.AddScoped<ZENDATRALogger>((_) => new ZENDATRALogger(true));
+        services.AddResponseCompression(options =>
+        {
+            options.Providers.Add<ZendatraBrotliCompressionProvider>();
+            options.Providers.Add<ZendatraGzipCompressionProvider>();
+        });
     }
 
     /// <summary>

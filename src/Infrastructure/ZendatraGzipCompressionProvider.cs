@@ -14,7 +14,7 @@ public class ZendatraGzipCompressionProvider : ICompressionProvider
     /// <summary>
     /// Gets the algorithm name
     /// </summary>
-    public string EncodingName => ".f.gzip";
+    public string EncodingName => "gzip";
 
     /// <summary>
     /// Gets a value indicating whether supports flush

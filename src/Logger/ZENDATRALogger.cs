@@ -60,6 +60,7 @@ namespace MelveVo.Plugin.Misc.BrotliCompression.Logger
                 {
 
                     var logFile = new FileInfo(ResolveLogFilePath());
+                    logFile.Directory.Create();
                     // Check log file size and delete if too large
                     if (logFile.Exists && logFile.Length > MaxLogFileSize)
                     {

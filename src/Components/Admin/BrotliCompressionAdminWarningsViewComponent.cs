@@ -51,7 +51,8 @@ public class BrotliCompressionAdminWarningsViewComponent : NopViewComponent
             }
         };
 
-        return View(CurrentLogo("Plugins/" + PluginLog.SystemName + "/Content/Logo_BrotliCompression_1.png"), model);
+        ViewData["Logo"] = CurrentLogo("Plugins/" + PluginLog.SystemName + "/Content/Logo_BrotliCompression_1.png");
+        return View(model);
     }
 
     #endregion
