@@ -9,11 +9,11 @@ namespace MelveVo.Plugin.Misc.BrotliCompression
     /// </summary>
     public class SystemWarningCreatedEventConsumer : IConsumer<SystemWarningCreatedEvent>
     {
-        private readonly TestDataPlugin _Bps;
+        private readonly TestDataPlugin _plugin;
 
-        public SystemWarningCreatedEventConsumer(TestDataPlugin Bps)
+        public SystemWarningCreatedEventConsumer(TestDataPlugin plugin)
         {
-            this._Bps = Bps;
+            _plugin = plugin;
         }
 
         /// <summary>
@@ -22,7 +22,7 @@ namespace MelveVo.Plugin.Misc.BrotliCompression
         /// <param name="eventMessage">Event</param>
         public async Task HandleEventAsync(SystemWarningCreatedEvent eventMessage)
         {
-            var message = await _Bps.GetMessageAboutLicenceAsync();
+            var message = await _plugin.GetMessageAboutLicenceAsync();
             if (string.IsNullOrEmpty(message))
                 return;
 
