@@ -194,12 +194,12 @@ namespace MelveVo.Plugin.Misc.BrotliCompression.Extensions
         /// https://stackoverflow.com/questions/1456937/stringbuilder-and-string-indexof
         /// KMP algorithm
         /// </summary>
-        public static bool Contains1(this StringBuilder haystack, string needle)
+        public static bool ContainsKmp(this StringBuilder haystack, string needle)
         {
-            return (haystack.IndexOf1(needle) != -1);
+            return (haystack.IndexOfKmp(needle) != -1);
         }
 
-        public static int IndexOf1(this StringBuilder haystack, string needle)
+        public static int IndexOfKmp(this StringBuilder haystack, string needle)
         {
             if (haystack == null || needle == null)
                 throw new ArgumentNullException();
@@ -215,7 +215,7 @@ namespace MelveVo.Plugin.Misc.BrotliCompression.Extensions
             }
             int m = 0;
             int i = 0;
-            int[] T = KMPTable1(needle);
+            int[] T = KmpTable(needle);
             while (m + i < haystack.Length)
             {
                 if (needle[i] == haystack[m + i])
@@ -233,7 +233,7 @@ namespace MelveVo.Plugin.Misc.BrotliCompression.Extensions
             return -1;
         }
 
-        private static int[] KMPTable1(string sought)
+        private static int[] KmpTable(string sought)
         {
             int[] table = new int[sought.Length];
             int pos = 2;
