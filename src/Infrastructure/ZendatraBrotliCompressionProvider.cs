@@ -26,7 +26,7 @@ public class ZendatraBrotliCompressionProvider : ICompressionProvider
     public Stream CreateStream(Stream inputStream)
     {
         var bcSettings = EngineContext.Current.Resolve<BrotliCompressionSettings>();
-        var quality = (bcSettings.CompressionMode) switch
+        var quality = bcSettings.CompressionMode switch
         {
             1 => 4,
             _ => 1

@@ -29,7 +29,7 @@ public class ZendatraGzipCompressionProvider : ICompressionProvider
     public Stream CreateStream(Stream inputStream)
     {
         var bcSettings = EngineContext.Current.Resolve<BrotliCompressionSettings>();
-        var level = (bcSettings.CompressionMode) switch
+        var level = bcSettings.CompressionMode switch
         {
             1 => CompressionLevel.Optimal,
             _ => CompressionLevel.Fastest
